@@ -13,6 +13,7 @@ using KNmPldomBD.ServiceReference;
 
 namespace KNmPldomWCF
 {
+    // Mono sends a FaultException's own message only when IncludeExceptionDetailInFaults is set.
     [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession, IncludeExceptionDetailInFaults = true)]
     public class KNmPldomWCF : IKNmPldomWCF
     {
