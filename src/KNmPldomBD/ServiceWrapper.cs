@@ -13,7 +13,7 @@ namespace KactusDiscovery
         // valueA: host name of the application server, valueB: its TCP port.
         public ServiceWrapper(String valueA, String valueB)
         {
-            NetTcpBinding binding = new NetTcpBinding(SecurityMode.None);
+            NetTcpBinding binding = new NetTcpBinding(SecurityMode.Transport);
             EndpointAddress address = new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/" + typeof(T).Name.Substring(1));
             ChannelFactory<T> factory = new ChannelFactory<T>(binding, address);
             TiposConocidos.Aplicar(factory.Endpoint);

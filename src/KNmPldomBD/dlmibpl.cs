@@ -73,12 +73,7 @@ namespace KNmPldomBD
             }
             catch (TimeoutException timeProblem)
             {
-                InicializaServer();
-                object pDataIN = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (pDataIN == null)
-                    return DBNull.Value;
-                else
-                    return pDataIN;
+                throw new COMException(timeProblem.GetType().FullName + Message);
             }
             catch (Exception exc)
             {
@@ -492,12 +487,7 @@ namespace KNmPldomBD
             }
             catch (TimeoutException timeProblem)
             {
-                InicializaServer();
-                object[] PDataIN = (object[])pDataIN;
-                object[] PDataOUT;
-                int intError = com.EjecutarSQL(PDataIN, out PDataOUT, out pStError);
-                pDataOUT = PDataOUT;
-                return intError;
+                throw new COMException(timeProblem.GetType().FullName + "  " + Message);
             }
             catch (Exception exc)
             {

@@ -24,7 +24,7 @@ namespace KNmPldomWCF
         public static ServiceHost Abrir(int puerto)
         {
             ServiceHost host = new ServiceHost(typeof(KNmPldomWCF));
-            ServiceEndpoint endpoint = host.AddServiceEndpoint(typeof(IKNmPldomWCF), new NetTcpBinding(SecurityMode.None), "net.tcp://localhost:" + puerto + "/KNmPldomWCF");
+            ServiceEndpoint endpoint = host.AddServiceEndpoint(typeof(IKNmPldomWCF), new NetTcpBinding(SecurityMode.Transport), "net.tcp://localhost:" + puerto + "/KNmPldomWCF");
             TiposConocidos.Aplicar(endpoint);
             host.Open();
             return host;

@@ -1,9 +1,12 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
+using System.Threading;
 using Xunit;
 
 namespace KNmPldomBD.Tests
@@ -75,6 +78,45 @@ namespace KNmPldomBD.Tests
                 Console.SetOut(anterior);
             }
             return salida.ToString();
+        }
+
+        // Holds the server on the given line past the client's timeout, as a slow server would, then lets it go on.
+        private class ServidorLento : StringWriter
+        {
+            private string linea;
+
+            public ServidorLento(string linea)
+            {
+                this.linea = linea;
+            }
+
+            public override void WriteLine(string valor)
+            {
+                base.WriteLine(valor);
+                if (valor == linea)
+                {
+                    linea = null;
+                    Thread.Sleep(2000);
+                }
+            }
+        }
+
+        // Makes the call time out on the client while the server still takes it; returns how many times the server got it.
+        private int Lento(string linea, Action llamada)
+        {
+            ((IContextChannel)typeof(KNmPldom).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(kactus)).OperationTimeout = TimeSpan.FromSeconds(1);
+            TextWriter anterior = Console.Out;
+            ServidorLento servidor = new ServidorLento(linea);
+            Console.SetOut(servidor);
+            try
+            {
+                Assert.Contains("El tiempo de inactividad ha sido superado", Assert.Throws<COMException>(llamada).Message);
+            }
+            finally
+            {
+                Console.SetOut(anterior);
+            }
+            return servidor.ToString().Split('\n').Count(l => l.TrimEnd() == linea);
         }
 
         [Fact]
@@ -189,11 +231,19 @@ namespace KNmPldomBD.Tests
             kactus.AS_ApplyUpdates("dspReconexion", "paquete", -1, out ErrorCount, ref OwnerData);
             Reiniciar();
             Assert.Equal("paquete", Leer("dspReconexion"));
-            Reiniciar();
+        }
+
+        [Fact]
+        public void Timeout_AS_ApplyUpdatesYEjecutarSQL_NoReenvianLoQueElServidorYaTomo()
+        {
+            Ingresar();
+            int ErrorCount;
             object pDataOUT;
             string pStError;
-            Assert.Equal(0, Sql("select 1", out pDataOUT, out pStError));
-            Assert.Equal(new object[] { "select 1" }, pDataOUT);
+            Assert.Equal(1, Lento("AS_ApplyUpdates: dspLento", () => kactus.AS_ApplyUpdates("dspLento", "paquete", -1, out ErrorCount, ref OwnerData)));
+            kactus.Set_Appserver("localhost", puerto.ToString());
+            Ingresar();
+            Assert.Equal(1, Lento("EjecutarSQL", () => Sql("select 1", out pDataOUT, out pStError)));
         }
 
         [Fact]
