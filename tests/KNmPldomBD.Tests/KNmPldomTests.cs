@@ -66,8 +66,12 @@ namespace KNmPldomBD.Tests
 
         private string Consola(Action llamada)
         {
+            return Consola(llamada, new StringWriter());
+        }
+
+        private string Consola(Action llamada, StringWriter salida)
+        {
             TextWriter anterior = Console.Out;
-            StringWriter salida = new StringWriter();
             Console.SetOut(salida);
             try
             {
@@ -105,18 +109,8 @@ namespace KNmPldomBD.Tests
         private int Lento(string linea, Action llamada)
         {
             ((IContextChannel)typeof(KNmPldom).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(kactus)).OperationTimeout = TimeSpan.FromSeconds(1);
-            TextWriter anterior = Console.Out;
-            ServidorLento servidor = new ServidorLento(linea);
-            Console.SetOut(servidor);
-            try
-            {
-                Assert.Contains("El tiempo de inactividad ha sido superado", Assert.Throws<COMException>(llamada).Message);
-            }
-            finally
-            {
-                Console.SetOut(anterior);
-            }
-            return servidor.ToString().Split('\n').Count(l => l.TrimEnd() == linea);
+            string salida = Consola(() => Assert.Contains("El tiempo de inactividad ha sido superado", Assert.Throws<COMException>(llamada).Message), new ServidorLento(linea));
+            return salida.Split('\n').Count(l => l.TrimEnd() == linea);
         }
 
         [Fact]
