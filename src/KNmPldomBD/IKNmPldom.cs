@@ -7,7 +7,7 @@ namespace KNmPldomBD
     [Guid("E4785859-C27B-4E02-AE69-2ED2D6AE6BEA")]
     public interface IKNmPldom
     {
-        void Set_Appserver(String valueA, String valueB);
+        void Set_Appserver(String pStServidor, String pStPuerto);
         int ProgramLogin(Object p_data_in, out Object p_data_out, out String p_txtError);
         int Generic(Object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();

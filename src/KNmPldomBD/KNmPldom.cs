@@ -17,8 +17,8 @@ namespace KNmPldomBD
         private Object g_data_in;
         private Object g_data_out;
         private String g_Txterror;
-        private String g_valueA;
-        private String g_valueB;
+        private String g_servidor;
+        private String g_puerto;
         //var string
         private String Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
@@ -28,19 +28,19 @@ namespace KNmPldomBD
 
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_puerto);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new COMException(g_Txterror);
             }
         }
 
-        public void Set_Appserver(String valueA, String valueB)
+        public void Set_Appserver(String pStServidor, String pStPuerto)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_servidor = pStServidor;
+            g_puerto = pStPuerto;
 
-            ServiceWrapper<ServiceReference.IKNmPldomWCF> s = new ServiceWrapper<ServiceReference.IKNmPldomWCF>(valueA, valueB);
+            ServiceWrapper<ServiceReference.IKNmPldomWCF> s = new ServiceWrapper<ServiceReference.IKNmPldomWCF>(pStServidor, pStPuerto);
             com = s.Channel;
         }
 

@@ -10,11 +10,10 @@ namespace KactusDiscovery
     {
         public T Channel { get; private set; }
 
-        // valueA: host name of the application server, valueB: its TCP port.
-        public ServiceWrapper(String valueA, String valueB)
+        public ServiceWrapper(String servidor, String puerto)
         {
             NetTcpBinding binding = new NetTcpBinding(SecurityMode.Transport);
-            EndpointAddress address = new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/" + typeof(T).Name.Substring(1));
+            EndpointAddress address = new EndpointAddress("net.tcp://" + servidor + ":" + puerto + "/" + typeof(T).Name.Substring(1));
             ChannelFactory<T> factory = new ChannelFactory<T>(binding, address);
             TiposConocidos.Aplicar(factory.Endpoint);
             Channel = factory.CreateChannel();
