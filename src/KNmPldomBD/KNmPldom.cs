@@ -19,7 +19,6 @@ namespace KNmPldomBD
         private String g_Txterror;
         private String g_servidor;
         private String g_puerto;
-        //var string
         private String Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
         public KNmPldom()
@@ -40,8 +39,7 @@ namespace KNmPldomBD
             g_servidor = pStServidor;
             g_puerto = pStPuerto;
 
-            ServiceWrapper<ServiceReference.IKNmPldomWCF> s = new ServiceWrapper<ServiceReference.IKNmPldomWCF>(pStServidor, pStPuerto);
-            com = s.Channel;
+            com = new ServiceWrapper<ServiceReference.IKNmPldomWCF>(pStServidor, pStPuerto).Channel;
         }
 
         private void OnChannelFaulted(object sender, EventArgs e)
@@ -271,9 +269,8 @@ namespace KNmPldomBD
             try
             {
                 g_data_in = p_data_in;
-                Object[] pDataIN = (Object[])p_data_in;
-                Object[] pDataOUT = new object[0];
-                int i = com.ProgramLogin(pDataIN, out pDataOUT, out p_txtError);
+                Object[] pDataOUT;
+                int i = com.ProgramLogin((Object[])p_data_in, out pDataOUT, out p_txtError);
                 p_data_out = pDataOUT;
                 return i;
             }
@@ -388,9 +385,8 @@ namespace KNmPldomBD
         {
             try
             {
-                Object[] PDataIN = (Object[])pArrPrograma;
                 Object[] pDataOUTaux;
-                com.BuscarPathProgramaArreglo(PDataIN, pStParams, pStTipUsua, pStCodUsua, out pDataOUTaux);
+                com.BuscarPathProgramaArreglo((Object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out pDataOUTaux);
                 pDataOUT = pDataOUTaux;
             }
             catch (FaultException ex)
@@ -415,9 +411,7 @@ namespace KNmPldomBD
         {
             try
             {
-                Object[] PDataIN = (Object[])pDataIN;
-                int i = com.GenerarRMT(PDataIN);
-                return i;
+                return com.GenerarRMT((Object[])pDataIN);
             }
             catch (FaultException ex)
             {
@@ -441,8 +435,7 @@ namespace KNmPldomBD
         {
             try
             {
-                Object[] PDataIN = (Object[])pDataIN;
-                com.AsignaEmpresa(PDataIN);
+                com.AsignaEmpresa((Object[])pDataIN);
             }
             catch (FaultException ex)
             {
@@ -466,9 +459,8 @@ namespace KNmPldomBD
         {
             try
             {
-                object[] PDataIN = (object[])pDataIN;
                 object[] PDataOUT;
-                int intError = com.EjecutarSQL(PDataIN, out PDataOUT, out pStError);
+                int intError = com.EjecutarSQL((object[])pDataIN, out PDataOUT, out pStError);
                 pDataOUT = PDataOUT;
                 return intError;
             }
@@ -479,9 +471,8 @@ namespace KNmPldomBD
             catch (CommunicationException sCom)
             {
                 InicializaServer();
-                object[] PDataIN = (object[])pDataIN;
                 object[] PDataOUT;
-                int intError = com.EjecutarSQL(PDataIN, out PDataOUT, out pStError);
+                int intError = com.EjecutarSQL((object[])pDataIN, out PDataOUT, out pStError);
                 pDataOUT = PDataOUT;
                 return intError;
             }
