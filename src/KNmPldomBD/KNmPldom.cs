@@ -50,11 +50,11 @@ namespace KNmPldomBD
         {
             try
             {
-                object pDataIN = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (pDataIN == null)
+                object pDataOUT = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                if (pDataOUT == null)
                     return DBNull.Value;
                 else
-                    return pDataIN;
+                    return pDataOUT;
             }
             catch (FaultException ex)
             {
@@ -63,11 +63,11 @@ namespace KNmPldomBD
             catch (CommunicationException sCom)
             {
                 InicializaServer();
-                object pDataIN = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (pDataIN == null)
+                object pDataOUT = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                if (pDataOUT == null)
                     return DBNull.Value;
                 else
-                    return pDataIN;
+                    return pDataOUT;
             }
             catch (TimeoutException timeProblem)
             {
@@ -101,9 +101,9 @@ namespace KNmPldomBD
             }
             try
             {
-                object pDataIN = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref P, ref OwnerData);
+                object pDataOUT = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref P, ref OwnerData);
                 Params = "";
-                return pDataIN;
+                return pDataOUT;
             }
             catch (FaultException ex)
             {
@@ -112,16 +112,16 @@ namespace KNmPldomBD
             catch (CommunicationException sCom)
             {
                 InicializaServer();
-                object pDataIN = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref P, ref OwnerData);
+                object pDataOUT = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref P, ref OwnerData);
                 Params = "";
-                return pDataIN;
+                return pDataOUT;
             }
             catch (TimeoutException timeProblem)
             {
                 InicializaServer();
-                object pDataIN = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref P, ref OwnerData);
+                object pDataOUT = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref P, ref OwnerData);
                 Params = "";
-                return pDataIN;
+                return pDataOUT;
             }
             catch (Exception exc)
             {
